@@ -11,7 +11,7 @@ using System.Xml.Serialization;
 using Box2DX.Dynamics;
 using Box2DX.Collision;
 using Box2DX.Common;
-using Color = Microsoft.Xna.Framework.Graphics.Color;
+using Color = Microsoft.Xna.Framework.Color;
 using Math = System.Math;
 
 namespace BeeStruction
@@ -163,7 +163,7 @@ namespace BeeStruction
 
             foreach (DisplayMode mode in GraphicsAdapter.DefaultAdapter.SupportedDisplayModes)
             {
-                resolutions.Items.Add(mode.Width + " x " + mode.Height + " x " + mode.RefreshRate + "HZ");
+                resolutions.Items.Add(mode.Width + " x " + mode.Height);
             }
             resolutions.Top = 30;
             resolutions.Left = 215;
@@ -314,7 +314,7 @@ namespace BeeStruction
             else
                 toSave.screenSize = Game.config.screenSize;
             //Save to file
-            Game.fileSystem.SaveConfiguration(toSave, ".\\Config\\currentconfig.xml");
+            Game.fileSystem.SaveConfiguration(toSave, "./Config/currentconfig.xml");
             //Show a dialog if settings have been changed that will not be changed.
             if (Game.config.screenSize != toSave.screenSize || Game.config.fullscreen != toSave.fullscreen || Game.config.bloomOn != toSave.bloomOn
                 || Game.config.scrollingBackgroundOn != toSave.scrollingBackgroundOn)
@@ -344,7 +344,7 @@ namespace BeeStruction
 
         private void defaults_MousePress(object sender, MouseEventArgs e)
         {
-            toSave = Game.fileSystem.loadConfiguration(".\\Config\\defaultConfig.xml");
+            toSave = Game.fileSystem.loadConfiguration("./Config/defaultConfig.xml");
             // The form is filled from Game.config, not toSave, so the loaded defaults are not
             // shown in the form.
             applySettingsToOptionsWindow();

@@ -274,7 +274,7 @@ namespace BeeStruction
             if (active)
             {
                 Game.spriteBatch.Begin();
-                Game.spriteBatch.DrawString(Game.koot, "Map Editor", new Vector2(5, 5), Microsoft.Xna.Framework.Graphics.Color.White);
+                Game.spriteBatch.DrawString(Game.koot, "Map Editor", new Vector2(5, 5), Color.White);
                 Game.spriteBatch.End();
             }
         }

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using System.Xml.Serialization;
 using ProjectMercury.Emitters;
-using ProjectMercury.Modifiers;
 using Microsoft.Xna.Framework.Graphics;
 using ProjectMercury.Renderers;
 

@@ -102,8 +102,8 @@ namespace BeeStruction
 
                     modX *= layer.texture.Width;
                     modY *= layer.texture.Height;
-                    Game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate,
-                        SaveStateMode.None, cameras.ElementAt(layers.IndexOf(layer)).ViewTransformationMatrix());
+                    Game.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend,
+                        null, null, null, null, cameras.ElementAt(layers.IndexOf(layer)).ViewTransformationMatrix());
 
                     // Columns start at modX scaled by four times the layer scale and stop once
                     // they pass modX plus 6000 divided by this layer's zoom, so a lower zoom draws

@@ -60,27 +60,27 @@ namespace BeeStruction
 				// 100 it is red with a black outline, and otherwise yellow with a black outline.
 				if (locations.ElementAt(index).X > 600)
 				{
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index)+new Vector2(1,0), Microsoft.Xna.Framework.Graphics.Color.White);
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index)+new Vector2(0,1), Microsoft.Xna.Framework.Graphics.Color.White);
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index)+new Vector2(-1,0), Microsoft.Xna.Framework.Graphics.Color.White);
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index)+new Vector2(0,-1), Microsoft.Xna.Framework.Graphics.Color.White);
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index), Microsoft.Xna.Framework.Graphics.Color.Black);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index)+new Vector2(1,0), Color.White);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index)+new Vector2(0,1), Color.White);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index)+new Vector2(-1,0), Color.White);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index)+new Vector2(0,-1), Color.White);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index), Color.Black);
 				}
 				else if (locations.ElementAt(index).X > 100)
 				{
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(1, 0), Microsoft.Xna.Framework.Graphics.Color.Black);
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(0, 1), Microsoft.Xna.Framework.Graphics.Color.Black);
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(-1, 0), Microsoft.Xna.Framework.Graphics.Color.Black);
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(0, -1), Microsoft.Xna.Framework.Graphics.Color.Black);
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index), Microsoft.Xna.Framework.Graphics.Color.Red);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(1, 0), Color.Black);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(0, 1), Color.Black);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(-1, 0), Color.Black);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(0, -1), Color.Black);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index), Color.Red);
 				}
 				else
 				{
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(1, 0), Microsoft.Xna.Framework.Graphics.Color.Black);
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(0, 1), Microsoft.Xna.Framework.Graphics.Color.Black);
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(-1, 0), Microsoft.Xna.Framework.Graphics.Color.Black);
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(0, -1), Microsoft.Xna.Framework.Graphics.Color.Black);
-					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index), new Microsoft.Xna.Framework.Graphics.Color(255, 255, 0, 255));
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(1, 0), Color.Black);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(0, 1), Color.Black);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(-1, 0), Color.Black);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index) + new Vector2(0, -1), Color.Black);
+					Game.spriteBatch.DrawString(Game.koot, text.ElementAt(index), locations.ElementAt(index), new Color(255, 255, 0, 255));
 				}
 			}
 		}

@@ -103,7 +103,7 @@ namespace BeeStruction
 		static public Texture2D WAYPOINT_TEX = Game.contentManager.Load<Texture2D>("waypoint");
 		static public Vector2 TEX_ORIGIN = new Vector2(WAYPOINT_TEX.Width / 2, WAYPOINT_TEX.Height / 2);
 		static public byte TEX_MIN_ALPHA = 5;
-		public Microsoft.Xna.Framework.Graphics.Color tint;
+		public Color tint;
 
 		static public List<Waypoint> getWayPointsInRadius(Vector2 center, float radius, float scale)
 		{
@@ -152,7 +152,7 @@ namespace BeeStruction
 			return beesRequested - bees.Count;
 		}
 
-		public void setTint(Microsoft.Xna.Framework.Graphics.Color tint)
+		public void setTint(Color tint)
 		{
 			this.tint = tint;
 		}
@@ -175,14 +175,14 @@ namespace BeeStruction
 			string bees = this.bees.Count + "";
 			// Scales the texture so its width matches the body's diameter on screen.
 			float scale = (float)(parent.getBody().getBody().GetShapeList().GetSweepRadius() * Info.SCREENCONSTANT * 2.0f) / WAYPOINT_TEX.Width;
-			Microsoft.Xna.Framework.Graphics.Color t = tint;
+			Color t = tint;
 			if (alpha < 1)
-				t = new Microsoft.Xna.Framework.Graphics.Color(tint.R, tint.G, tint.B, (byte)((tint.A - TEX_MIN_ALPHA) * alpha + TEX_MIN_ALPHA));
+				t = new Color(tint.R, tint.G, tint.B, (byte)((tint.A - TEX_MIN_ALPHA) * alpha + TEX_MIN_ALPHA));
 
 			Game.spriteBatch.Draw(WAYPOINT_TEX, worldPosition, null, t, 0f, TEX_ORIGIN, scale,SpriteEffects.None, 0.05f);
 			if (alpha > 0)
 			{
-				Microsoft.Xna.Framework.Graphics.Color color = new Microsoft.Xna.Framework.Graphics.Color(0, 0, 0, alpha);
+				Color color = new Color(0, 0, 0, alpha);
 				string requested = "/" + beesRequested;
 				Game.spriteBatch.DrawString(Game.kootL, bees, worldPosition + new Vector2(-bees.Length * 78 * scale, -290 * scale), color, 0f, new Vector2(0, 0), scale, SpriteEffects.None, .2f);
 				Game.spriteBatch.DrawString(Game.kootL, requested, worldPosition + new Vector2(-requested.Length * 78 * scale, -70 * scale), color, 0f, new Vector2(0, 0), scale, SpriteEffects.None, .2f);

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using BeeStruction.Screens;
 using Box2DX.Collision;
 using Box2DX.Common;
 using Microsoft.Xna.Framework;
