@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework;
 using BeeStruction;
 using Xunit;
 
@@ -33,6 +35,39 @@ namespace BeeStruction.Tests
             Game.loadMap(map);
             while (Game.inLoadMap) Program.game.RunOneFrame();
             Frames(1);
+        }
+
+        /// <summary>
+        /// The first map ent with this name.
+        /// </summary>
+        public static Ent Find(string name)
+        {
+            foreach (Ent e in Game.Ents.Values)
+                if (e.name == name) return e;
+            return null;
+        }
+
+        public static GameTime Time(int totalMs, int elapsedMs)
+        {
+            return new GameTime(TimeSpan.FromMilliseconds(totalMs), TimeSpan.FromMilliseconds(elapsedMs));
+        }
+
+        public static void Set(object o, string field, object value)
+        {
+            o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(o, value);
+        }
+
+        public static T Get<T>(object o, string field)
+        {
+            return (T)o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(o);
+        }
+
+        /// <summary>
+        /// Runs a GUI event handler of the game, as the control's event does.
+        /// </summary>
+        public static void Handler(object o, string method)
+        {
+            o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new object[] { null, null });
         }
 
         public void Dispose()
