@@ -68,9 +68,9 @@ namespace BeeStruction
                     }
                     EntDefinition def;
                     if (ent.hasSys(Info.PHYSBODY))
-                        def = new EntDefinition(ent, ent.fileName, true, Info.toVector2(ent.getBody().getBody().GetPosition())); //creates ent def from ent
+                        def = new EntDefinition(ent, ent.fileName, false, Info.toVector2(ent.getBody().getBody().GetPosition())); //creates ent def from ent
                     else
-                        def = new EntDefinition(ent, ent.fileName, true, Vector2.Zero); //creates ent def from ent
+                        def = new EntDefinition(ent, ent.fileName, false, Vector2.Zero); //creates ent def from ent
                     // Ents with an empty file name also keep the body's last position and velocity
                     // in the definition.
                     if (ent.hasSys(Info.PHYSBODY) && ent.fileName.Equals(""))
@@ -79,6 +79,7 @@ namespace BeeStruction
                         def.physBody.lastVelocity = Info.toVector2(ent.getBody().getBody().GetLinearVelocity());
 
                     }
+                    def.name = ent.name;
                     definedEnts.Add(def);
                 }
 
@@ -139,6 +140,7 @@ namespace BeeStruction
 
             //delete all ents
             Game.Ents.Clear();
+            Game.entsForAddition.Clear();
         
             //load the physical system
             Game.physics = null;

@@ -376,6 +376,8 @@ namespace BeeStruction {
         /// Needs definition, shape and mass data to be set first, as the storing constructors do.
         /// </summary>
         public void init(Vector2 pos, Vector2 velocity) {
+            // A body made when the ent was loaded leaves the world before the new one takes its place.
+            Game.getPhysics().remove(this);
             definition.Position = Info.toVec2(pos);
             body = Game.getPhysics().getWorld().CreateBody(definition);
             if (body != null && shape != null) {

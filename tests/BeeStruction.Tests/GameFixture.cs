@@ -32,9 +32,19 @@ namespace BeeStruction.Tests
         /// </summary>
         public void LoadMap(string map)
         {
+            Game.paused = false;
             Game.loadMap(map);
-            while (Game.inLoadMap) Program.game.RunOneFrame();
+            Until(() => !Game.inLoadMap);
             Frames(1);
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds, for at most 20 seconds of game time.
+        /// </summary>
+        public void Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 1200 && !condition(); i++) Program.game.RunOneFrame();
+            Assert.True(condition());
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace BeeStruction.Tests
 
         private void waitForBees(int n)
         {
-            while (Game.debugBeeHive.bees.Count < n) game.Frames(10);
+            game.Until(() => Game.debugBeeHive.bees.Count >= n);
         }
 
         /// <summary>
