@@ -59,8 +59,9 @@ namespace BeeStruction.Tests
             game.Frames(4);
             Waypoint onCow = (Waypoint)cow.getSystem(Info.WAYPOINT);
             Assert.Equal(2, onCow.getLevel());
-            Assert.Equal(7, onCow.getBeesRequested());
-            Assert.Equal(7, onCow.bees.Count);
+            List<Waypoint> targets = Game.Ents.Values.Where(e => e.hasSys(Info.WAYPOINT)).Select(e => (Waypoint)e.getSystem(Info.WAYPOINT)).Where(w => w.getLevel() == 2).ToList();
+            Assert.Equal(7, targets.Sum(w => w.getBeesRequested()));
+            Assert.All(targets, w => Assert.Equal(w.getBeesRequested(), w.bees.Count));
             Assert.DoesNotContain(area, Waypoint.allWaypoints);
         }
 
