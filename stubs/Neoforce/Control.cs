@@ -1,4 +1,4 @@
-// Replacement for the Neoforce Controls GUI library, written for this game (BeeStruction).
+// Replacement for the Neoforce Controls GUI library, written for this game.
 // Control is the base of every widget: position, size, text, children and mouse events.
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;

@@ -1,4 +1,4 @@
-// Replacement for the Neoforce Controls GUI library, written for this game (BeeStruction).
+// Replacement for the Neoforce Controls GUI library, written for this game.
 // The simple widgets: Button, Label, TextBox, CheckBox, ComboBox and SpinBox.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Replacement for the Neoforce Controls GUI library, written for this game (BeeStruction).
+// Replacement for the Neoforce Controls GUI library, written for this game.
 // Manager owns the top-level controls, routes mouse and keyboard input to them and draws them.
 // It registers itself as a drawable component of the game, so it is updated and drawn every frame
 // even when nobody calls Update/Draw on it; direct calls in the same frame are ignored.

@@ -1,4 +1,4 @@
-// Replacement for the Neoforce Controls GUI library, written for this game (BeeStruction).
+// Replacement for the Neoforce Controls GUI library, written for this game.
 // Containers: Window (caption bar, close button), Dialog (caption and description texts), Sidebar.
 using System;
 using Microsoft.Xna.Framework;

@@ -1,4 +1,4 @@
-// Replacement for the ProjectMercury particle library, written for BeeStruction.
+// Replacement for the ProjectMercury particle library, written for this game.
 // An Emitter is a plain description (public fields, read and written by XmlSerializer)
 // plus a private pool of live particles.
 using System;

@@ -1,4 +1,4 @@
-// Replacement for the ProjectMercury particle library, written for BeeStruction.
+// Replacement for the ProjectMercury particle library, written for this game.
 // Reads an emitter .xnb: an int32 character count, then the Emitter's XmlSerializer text.
 using System.IO;
 using System.Xml.Serialization;

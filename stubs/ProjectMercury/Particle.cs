@@ -1,4 +1,4 @@
-// Replacement for the ProjectMercury particle library, written for BeeStruction.
+// Replacement for the ProjectMercury particle library, written for this game.
 // Only what the game's code uses is here; see Emitter.cs and SpriteBatchRenderer.cs.
 using Microsoft.Xna.Framework;
 

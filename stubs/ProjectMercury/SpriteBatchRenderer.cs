@@ -1,4 +1,4 @@
-// Replacement for the ProjectMercury particle library, written for BeeStruction.
+// Replacement for the ProjectMercury particle library, written for this game.
 // Draws an emitter's live particles in a SpriteBatch of its own, blending per emitter
 // (Emitter.BlendMode "Additive" or anything else for alpha blending).
 using System;

@@ -1,4 +1,4 @@
-// Replacement for the Box2DX physics library, written for this game (BeeStruction).
+// Replacement for the Box2DX physics library, written for this game.
 // Narrow phase: finds where two placed shapes overlap. The normal points from shape A to
 // shape B; a separation below zero is a penetration depth.
 using System;

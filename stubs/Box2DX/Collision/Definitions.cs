@@ -1,4 +1,4 @@
-// Replacement for the Box2DX physics library, written for this game (BeeStruction).
+// Replacement for the Box2DX physics library, written for this game.
 // Plain data: bounding boxes, mass data, collision filters and the shape definitions a body's
 // shapes are built from.
 using System;

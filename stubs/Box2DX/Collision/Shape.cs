@@ -1,4 +1,4 @@
-// Replacement for the Box2DX physics library, written for this game (BeeStruction).
+// Replacement for the Box2DX physics library, written for this game.
 // Shapes attached to bodies: circles centred on the body origin and convex polygons given in
 // body coordinates.
 using System;

@@ -1,4 +1,4 @@
-// Replacement for the Box2DX physics library, written for this game (BeeStruction).
+// Replacement for the Box2DX physics library, written for this game.
 // Vec2 is a plain 2D vector; the internal helpers serve the rest of the library.
 using System;
 

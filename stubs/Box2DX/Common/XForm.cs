@@ -1,4 +1,4 @@
-// Replacement for the Box2DX physics library, written for this game (BeeStruction).
+// Replacement for the Box2DX physics library, written for this game.
 // XForm places a body's local frame in the world: a position plus a rotation.
 using System;
 

@@ -1,4 +1,4 @@
-// Replacement for the Box2DX physics library, written for this game (BeeStruction).
+// Replacement for the Box2DX physics library, written for this game.
 // A rigid body: a frame (origin and angle) carrying shapes, moved by velocities that forces,
 // gravity, contacts and joints change. A body with zero mass is static and never moves.
 using System;

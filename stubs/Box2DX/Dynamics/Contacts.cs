@@ -1,4 +1,4 @@
-// Replacement for the Box2DX physics library, written for this game (BeeStruction).
+// Replacement for the Box2DX physics library, written for this game.
 // Contact reporting (listener and points) and the world's record of each touching shape pair,
 // which also carries that pair's solver data from step to step.
 using System;

@@ -1,4 +1,4 @@
-// Replacement for the Box2DX physics library, written for this game (BeeStruction).
+// Replacement for the Box2DX physics library, written for this game.
 // Joints tie two bodies together. Only the distance joint is needed: it keeps the centres of
 // mass of its two bodies Length apart, firmly or springily depending on DampingRatio.
 using System;

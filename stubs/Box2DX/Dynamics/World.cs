@@ -1,4 +1,4 @@
-// Replacement for the Box2DX physics library, written for this game (BeeStruction).
+// Replacement for the Box2DX physics library, written for this game.
 // The world owns the bodies and joints and advances them: forces and gravity, contact
 // detection and reporting, velocity solving, integration and position correction.
 using System;
