@@ -32,7 +32,7 @@ namespace BeeStruction
             return point.X >= Left && point.X <= Right && point.Y >= Top && point.Y <= Bottom;
         }
 
-        public bool Intersects(FRect other)
+        internal bool Intersects(FRect other)
         {
             return other.Left <= Right && other.Right >= Left && other.Top <= Bottom && other.Bottom >= Top;
         }

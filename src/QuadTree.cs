@@ -102,7 +102,7 @@ namespace BeeStruction
             this.size = size;
         }
 
-        public FRect Rect
+        internal FRect Rect
         {
             get { return new FRect(position - size / 2, position + size / 2); }
         }
