@@ -307,7 +307,7 @@ namespace BeeStruction
             //get xy resolution
             Regex r = new Regex(" x ");
             String[] xy = r.Split(resolutions.Text);
-            // An untouched combo box holds no "W x H x R" text, so the split leaves one part and
+            // An untouched combo box holds no "W x H" text, so the split leaves one part and
             // the current size is kept.
             if (xy.Length > 1) //If you left the keyboard or mouse alone, then it won't have a resolution.
                 toSave.screenSize = new Vector2(float.Parse(xy[0]), float.Parse(xy[1]));
