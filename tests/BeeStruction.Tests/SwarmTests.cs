@@ -135,13 +135,16 @@ namespace BeeStruction.Tests
         [Fact]
         public void HiveSpawnsBeesByItsRateUpToItsLimit()
         {
-            int before = Game.debugBeeHive.bees.Count;
-            Game.debugBeeHive.spawnCounter = 0;
-            game.Frames(31);
-            Assert.Equal(before + 1, Game.debugBeeHive.bees.Count);
-            Game.debugBeeHive.spawnCounter = 100000;
-            game.Frames(2);
-            Assert.Equal(Game.debugBeeHive.maxBees, Game.debugBeeHive.bees.Count);
+            BeeHive hive = Game.debugBeeHive;
+            int before = hive.bees.Count;
+            hive.spawnCounter = 0;
+            for (int i = 0; i < 30; i++) hive.update(GameFixture.Time(i * 16 + 1, 16));
+            Assert.Equal(before, hive.bees.Count);
+            hive.update(GameFixture.Time(481, 16));
+            Assert.Equal(before + 1, hive.bees.Count);
+            hive.spawnCounter = 100000;
+            hive.update(GameFixture.Time(497, 16));
+            Assert.Equal(hive.maxBees, hive.bees.Count);
         }
 
         [Fact]
