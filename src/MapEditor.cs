@@ -233,6 +233,12 @@ namespace BeeStruction
         {
             currentMap = fileSystem.loadMap(loadBox.Text);
             currentMap.Load();
+            Game.currentMap = currentMap;
+            // The loaded map's own view bounds are the ones restored on close and saved; while the
+            // editor is open they are widened as on opening it.
+            oldBoundaryTopLeft = currentMap.viewTopLeft;
+            oldBoundaryBottomRight = currentMap.viewBottomRight;
+            currentMap.setViewBoundary(new Vector2(-1000, -1000), new Vector2(1000, 1000));
             // Loading a map replaces the hive waypoint, so a new one is built with the current
             // hive entity as its parent and added to it.
             Game.debugBeeHiveWaypoint = new Waypoint(Game.debugBeeHive.parent,0, int.MaxValue);
@@ -250,8 +256,8 @@ namespace BeeStruction
                 (float)double.Parse(viewSizeXbox.Text) * 2.0f,
                 (float)double.Parse(viewSizeYbox.Text) * 2.0f);
             currentMap = new Map(true, worldSize, viewSize);
-            // Saves the view bounds stored when the editor opened, not the enlarged editing bounds
-            // now set on the live map.
+            // Saves the view bounds stored when the editor opened or a map was loaded, not the
+            // enlarged editing bounds now set on the live map.
             currentMap.viewTopLeft = oldBoundaryTopLeft;
             currentMap.viewBottomRight = oldBoundaryBottomRight;
             fileSystem.SaveMap(currentMap, saveBox.Text);

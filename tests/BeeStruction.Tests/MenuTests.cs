@@ -159,12 +159,23 @@ namespace BeeStruction.Tests
             game.Frames(2);
             Assert.NotNull(GameFixture.Find("play"));
             Assert.InRange(GameFixture.Find("cow").getBody().lastPosition.X, 4.5f, 5.5f);
+        }
 
-            GameFixture.Get<TextBox>(Game.mapEditor, "loadBox").Text = "level1.xml";
+        [Fact]
+        public void MapEditorLoadMakesTheLoadedMapCurrent()
+        {
+            game.LoadMap("level1.xml");
+            Game.mapEditor.toggleMapEditor();
+            GameFixture.Get<TextBox>(Game.mapEditor, "loadBox").Text = "startMap.xml";
             GameFixture.Handler(Game.mapEditor, "loadButton_Click");
-            game.Frames(2);
-            Assert.NotNull(GameFixture.Find("farmer"));
+            Assert.Equal(new Vector2(-1000, -1000), Game.currentMap.viewTopLeft);
+            Game.mapEditor.toggleMapEditor();
+            Assert.Equal(new Vector2(-25, -20), Game.currentMap.viewTopLeft);
             Assert.Same(Game.debugBeeHive.parent, Game.debugBeeHiveWaypoint.parent);
+            // level1's "no cow or farmer left" event must not run on the start map's ents.
+            game.Frames(60);
+            Assert.False(Game.inLoadMap);
+            Assert.NotNull(GameFixture.Find("play"));
         }
 
         [Fact]
