@@ -234,11 +234,8 @@ namespace BeeStruction
             currentMap = fileSystem.loadMap(loadBox.Text);
             currentMap.Load();
             Game.currentMap = currentMap;
-            // The loaded map's own view bounds are the ones restored on close and saved; while the
-            // editor is open they are widened as on opening it.
-            oldBoundaryTopLeft = currentMap.viewTopLeft;
-            oldBoundaryBottomRight = currentMap.viewBottomRight;
-            currentMap.setViewBoundary(new Vector2(-1000, -1000), new Vector2(1000, 1000));
+            // The loaded map's own view bounds are the ones restored on close and saved.
+            widenView();
             // Loading a map replaces the hive waypoint, so a new one is built with the current
             // hive entity as its parent and added to it.
             Game.debugBeeHiveWaypoint = new Waypoint(Game.debugBeeHive.parent,0, int.MaxValue);
@@ -297,10 +294,8 @@ namespace BeeStruction
             {
                 // Stores the play view bounds and zoom limit before widening them to ±1000 and
                 // 0.01 for editing; both are restored on close and used when saving.
-                oldBoundaryBottomRight = Game.currentMap.viewBottomRight;
-                oldBoundaryTopLeft = Game.currentMap.viewTopLeft;
+                widenView();
                 oldminZoom = Game.cameraController.minZoom;
-                Game.currentMap.setViewBoundary(new Vector2(-1000, -1000), new Vector2(1000, 1000));
                 Game.cameraController.minZoom = 0.01f;
             }
             else
@@ -308,6 +303,13 @@ namespace BeeStruction
                 Game.currentMap.setViewBoundary(oldBoundaryTopLeft, oldBoundaryBottomRight);
                 Game.cameraController.minZoom = oldminZoom;
             }
+        }
+
+        void widenView()
+        {
+            oldBoundaryBottomRight = Game.currentMap.viewBottomRight;
+            oldBoundaryTopLeft = Game.currentMap.viewTopLeft;
+            Game.currentMap.setViewBoundary(new Vector2(-1000, -1000), new Vector2(1000, 1000));
         }
     }
 }
