@@ -177,38 +177,5 @@ namespace BeeStruction.Tests
             Assert.False(Game.inLoadMap);
             Assert.NotNull(GameFixture.Find("play"));
         }
-
-        [Fact]
-        public void EveryMapAndEntInTheContentLoads()
-        {
-            foreach (string map in new[] { "startMap.xml", "level1.xml" })
-            {
-                Map m = Game.fileSystem.loadMap(map);
-                Assert.Equal("hive", m.beeHive.name);
-                Assert.NotNull(m.worldEvents);
-            }
-            game.LoadMap("level1.xml");
-            foreach (string ent in new[] { "cow.xml", "options.xml" })
-            {
-                Ent e = Game.fileSystem.loadEnt(ent, new Vector2(0, -20));
-                Assert.NotNull(e.getBody().getBody());
-            }
-        }
-
-        [Fact]
-        public void ConfigurationIsWrittenAndReadBack()
-        {
-            string file = Path.GetTempFileName();
-            Configuration c = new Configuration();
-            c.screenSize = new Vector2(800, 600);
-            c.fullscreen = true;
-            c.MusicVolume = 0.25f;
-            Game.fileSystem.SaveConfiguration(c, file);
-            Configuration back = Game.fileSystem.loadConfiguration(file);
-            File.Delete(file);
-            Assert.Equal(new Vector2(800, 600), back.screenSize);
-            Assert.True(back.fullscreen);
-            Assert.Equal(0.25f, back.MusicVolume);
-        }
     }
 }

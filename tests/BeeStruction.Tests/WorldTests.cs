@@ -93,6 +93,11 @@ namespace BeeStruction.Tests
             Assert.Equal(2, Game.currentMap.textEvents.Count);
             game.Until(() => Game.currentMap.textEvents.Count == 1);
             Assert.Equal(1, Game.tutorialText.index);
+            // The second counts its 10 s from the first, not from the load: 5 s on it still waits.
+            game.Frames(300);
+            Assert.Single(Game.currentMap.textEvents);
+            game.Until(() => Game.currentMap.textEvents.Count == 0);
+            Assert.Equal(2, Game.tutorialText.index);
         }
 
         [Fact]
