@@ -233,9 +233,9 @@ namespace BeeStruction
             }
 
 
-            if (action == Info.AI_NONE && idleTimer > 0)
+            if (action == Info.AI_NONE && idleTimer >= 0)
             {
-                // The idle countdown only runs while positive; -1 marks it inactive.
+                // The idle countdown runs from zero up; -1 marks it inactive.
                 idleTimer -= delta.ElapsedGameTime.Milliseconds;
                 if (idleTimer <= 0)
                 {
@@ -286,6 +286,7 @@ namespace BeeStruction
             }
             else if (parent.getBody() != null && parent.getBody().lastVelocity.Length() > 0.1f)
             {
+                stationaryTimer = 0;
                 AnimationSystem anim = (AnimationSystem)parent.getSystem(Info.ANIMATION_SYSTEM);
                 Attack attack = (Attack)parent.getSystem(Info.ATTACK);
                 Flee flee = (Flee)parent.getSystem(Info.FLEE);
@@ -389,8 +390,7 @@ namespace BeeStruction
                 else
                 {
                     action = Info.AI_NONE;
-                    // Idle lasts 0 to 19 whole seconds. A zero roll leaves idleTimer at 0, which
-                    // update never counts down, so that creature stays idle.
+                    // Idle lasts 0 to 19 whole seconds; a zero roll wanders again on the next update.
                     idleTimer = Info.generator.Next(20) * 1000;
                 }
             }

@@ -43,9 +43,8 @@ namespace BeeStruction
 
 		public void setSong(int song)
 		{
-			// Index 0 is rejected as well as out-of-range values, so this call can never select
-			// the first loop.
-			if (song > 0 && song < loops.Count)
+			// Out-of-range values are ignored.
+			if (song >= 0 && song < loops.Count)
 			{
 				songPlaying = song;
 			}

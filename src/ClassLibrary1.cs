@@ -245,8 +245,8 @@ namespace BeeStruction
             fxI.Pitch = pitch;
             fxI.Volume = volume;
             fxI.IsLooped = false;
-
-            fx.Play(volume, pitch, pan);
+            fxI.Pan = pan;
+            fxI.Play();
 
             return fxI;
         }
@@ -305,6 +305,8 @@ namespace BeeStruction
                 }
 
                 float pan = relVec.X / Info.panModifier;
+                if (pan > 1) pan = 1;
+                if (pan < -1) pan = -1;
 
                 SoundEffectInstance fxI = fx.CreateInstance();
                 fxI.Pitch = 0.25f + (float)Info.generator.NextDouble() * pitchModifier - (pitchModifier);
@@ -330,7 +332,7 @@ namespace BeeStruction
         }
 
         public void loop(SoundEffect fx) {
-            fx.Play(1.0f, 1, 0);
+            loopAt(fx, 0, 1.0f, 0);
         }
 
         /// <summary>
@@ -351,8 +353,6 @@ namespace BeeStruction
         /// </summary>
         public void loopAt(SoundEffect fx, float pitchModifier, float volume, float pan) {
             if (!soundsLooping.Contains(fx)) {
-                soundsLooping.Add(fx);
-
                 if (fx != null) {
                     if (volume > Info.SFXVOLUME) {
                         volume = Info.SFXVOLUME;
@@ -371,6 +371,7 @@ namespace BeeStruction
                     fxI.IsLooped = true;
                     fxI.Pan = pan;
                     fxI.Play();
+                    soundsLooping.Add(fx);
                     instancesLooping.Add(fxI);
                 }
 
@@ -400,8 +401,6 @@ namespace BeeStruction
         /// </summary>
         public void loopAt(SoundEffect fx, float pitchModifier, float volumeModifier, Vector2 pos) {
             if (!soundsLooping.Contains(fx)) {
-                soundsLooping.Add(fx);
-
                 if (fx != null) {
                     Vector2 relVec = Vector2.Subtract(pos, Info.ScreenToWorld(new Vector2(Game.camera.Position.X, Game.camera.Position.Y)));
                     // This falloff is gentler than playAt's. Volume is 1 / (d²/30 + 0.05): 20 at d
@@ -433,6 +432,7 @@ namespace BeeStruction
                     fxI.IsLooped = true;
                     fxI.Pan = pan;
                     fxI.Play();
+                    soundsLooping.Add(fx);
                     instancesLooping.Add(fxI);
                 }
 
@@ -574,9 +574,11 @@ namespace BeeStruction
             // Templates loaded from a file ignore their stored systems and spawn a fresh copy from
             // the file.
             if (loadedFromFile) return Game.fileSystem.loadEnt(filePath, position);
-            makeList();
+            // Each ent gets its own copy of the template's systems, so one template can spawn many.
+            EntDefinition copy = Game.fileSystem.DeepClone(this);
+            copy.makeList();
             Ent ent = new Ent();
-            foreach (system s in stuff) {
+            foreach (system s in copy.stuff) {
                 if (s != null) {
                     ent.addSystem(s);
                 }

@@ -268,7 +268,8 @@ namespace BeeStruction
             if (systems.Remove(s))
             {
                 int index = s.getType();
-                hasSystem[index] = false;
+                // The flag stays while another system of the same type remains.
+                hasSystem[index] = systems.Exists(other => other.getType() == index);
                 if (s.getType() == Info.PHYSBODY)
                     body = null;
             }

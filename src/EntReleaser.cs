@@ -146,6 +146,9 @@ namespace BeeStruction
                             // not run, originalSeconds is 0 and the release repeats every frame.
                             secondsToTrigger = originalSeconds;
                             hasReleased = true;
+                            // The released ents now live in the world; the next period releases new ones.
+                            foreach (ReleaseVelHelper item in aggregates)
+                                item.ent = item.entDef.makeEnt(item.entDef.spawnLocation);
                         }
                         else
                         {

@@ -24,6 +24,7 @@ namespace BeeStruction
             TextReader textReader = new StreamReader(filepath);
             XmlSerializer deserializer = new XmlSerializer(typeof(Configuration));
             Configuration returnValue = (Configuration)deserializer.Deserialize(textReader);
+            textReader.Close();
             return returnValue;
         }
         public void SaveMap(Map thing, string filepath)

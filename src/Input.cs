@@ -345,19 +345,18 @@ namespace BeeStruction
         private void defaults_MousePress(object sender, MouseEventArgs e)
         {
             toSave = Game.fileSystem.loadConfiguration("./Config/defaultConfig.xml");
-            // The form is filled from Game.config, not toSave, so the loaded defaults are not
-            // shown in the form.
+            // The form shows the loaded defaults, and APPLY then saves and applies them.
             applySettingsToOptionsWindow();
         }
 
         public void applySettingsToOptionsWindow()
         {
-            fullscreen.Checked = Game.config.fullscreen;
-            bloom.Checked = Game.config.bloomOn;
-            background.Checked = Game.config.scrollingBackgroundOn;
-            musicVolume.Text = "" + Game.config.MusicVolume;
-            SFXVolume.Text = "" + Game.config.SFXVolume;
-            voiceVolume.Text = "" + Game.config.VoiceVolume;
+            fullscreen.Checked = toSave.fullscreen;
+            bloom.Checked = toSave.bloomOn;
+            background.Checked = toSave.scrollingBackgroundOn;
+            musicVolume.Text = "" + toSave.MusicVolume;
+            SFXVolume.Text = "" + toSave.SFXVolume;
+            voiceVolume.Text = "" + toSave.VoiceVolume;
         }
 
         #region Waypoint Mechanism
@@ -450,9 +449,8 @@ namespace BeeStruction
             MouseState ms = Mouse.GetState();
             Vector2 mousePos = new Vector2(ms.X, ms.Y);
             mousePos = Vector2.Transform(mousePos, Matrix.Invert(Game.transform));
-            // World positions are multiplied by 30 to get pixels. The vertical offset uses the
-            // texture width, so the box is centred correctly only for square textures.
-            Rectangle spriteBounds = new Rectangle((int)s.pos.X * 30 - (int)(s.getTexture().Width / 2 * threshold), (int)s.pos.Y * 30 - (int)(s.getTexture().Width / 2 * threshold), (int)(s.getTexture().Width * threshold), (int)(s.getTexture().Height * threshold));
+            // World positions are multiplied by 30 to get pixels; the box is centred on the sprite.
+            Rectangle spriteBounds = new Rectangle((int)(s.pos.X * 30) - (int)(s.getTexture().Width / 2 * threshold), (int)(s.pos.Y * 30) - (int)(s.getTexture().Height / 2 * threshold), (int)(s.getTexture().Width * threshold), (int)(s.getTexture().Height * threshold));
 
             if (spriteBounds.Contains((int)mousePos.X, (int)mousePos.Y))
             {
@@ -503,10 +501,10 @@ namespace BeeStruction
          */
         public void update(GameTime delta)
         {
-            // While the options window is open, every input path is skipped, including panning,
-            // key toggles, quitmanager.Update and the edge latch flags, so a button held across
-            // close is seen as a fresh press afterwards.
-            if (disabled) return;
+            // While the options window is open, every input path but the GUI is skipped, including
+            // panning, key toggles and the edge latch flags, so a button held across close is seen
+            // as a fresh press afterwards.
+            if (disabled) { quitmanager.Update(delta); return; }
             // Input is ignored while the game window is not active, so edge panning does not drift
             // the camera when the cursor leaves the window.
             if (!Program.game.IsActive) return;

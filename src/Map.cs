@@ -108,13 +108,17 @@ namespace BeeStruction
         {
 
             // Removing from the list ends the loop with a return, since moving on over a changed
-            // List throws. At most one world event finishes per call.
-            foreach (WorldEvent wEvent in worldEvents)
+            // List throws. At most one world event finishes per call. A map saved with no events
+            // has none.
+            if (worldEvents != null)
             {
-                if(wEvent.Update(delta))
+                foreach (WorldEvent wEvent in worldEvents)
                 {
-                    worldEvents.Remove(wEvent);
-                    return;
+                    if(wEvent.Update(delta))
+                    {
+                        worldEvents.Remove(wEvent);
+                        return;
+                    }
                 }
             }
 

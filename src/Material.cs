@@ -89,7 +89,10 @@ namespace BeeStruction
             // The sound and emitter are rebuilt from asset names because they are excluded from
             // XML; soundAsset and emitterAsset must name real content before this runs.
             bulletHitSound = Game.contentManager.Load<SoundEffect>(soundAsset);
-            bulletHitEmitter = Game.contentManager.Load<Emitter>(emitterAsset);
+            // A copy of its own, as ParticleEffect makes, ready to trigger.
+            bulletHitEmitter = Game.contentManager.Load<Emitter>(emitterAsset).DeepCopy();
+            bulletHitEmitter.Initialize();
+            bulletHitEmitter.LoadContent(Game.contentManager);
         }
 
         public void triggerHit(float x, float y)

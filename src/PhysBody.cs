@@ -137,15 +137,15 @@ namespace BeeStruction {
             definition = new BodyDef();
             definition.MassData.Mass = 1.0f;
             definition.Position = new Vec2(0.0f, 0.0f);
+            definition.FixedRotation = false;
+            definition.Angle = 2f;
+            definition.AngularDamping = defaultdamping;
             body = Game.getPhysics().getWorld().CreateBody(definition);
             shape = new PolygonDef();
             PolygonDef temp = new PolygonDef();
             temp.Density = 1f;
             temp.SetAsBox(1.0f, 1.0f);
             temp.Friction = defaultfriction;
-            definition.FixedRotation = false;
-            definition.Angle = 2f;
-            definition.AngularDamping = defaultdamping;
             body.CreateShape(temp);
             // Mass is computed from the box shape's density; the mass placed on the definition is
             // then replaced.
@@ -200,6 +200,7 @@ namespace BeeStruction {
             temp.Density = 1f;
             temp.Restitution = 0.1f;
             temp.Friction = defaultfriction;
+            temp.VertexCount = polygonCoordinates.Length;
             body.CreateShape(temp);
             body.SetMassFromShapes();
             attachedToEnt = true;
@@ -230,6 +231,8 @@ namespace BeeStruction {
                 
                 temp.Filter.CategoryBits = categoryBits;
                 temp.Filter.MaskBits = maskBits;
+                // Kept so a saved body regains its filtering when loaded.
+                this.categoryBits = categoryBits;
 
                 body.CreateShape(temp);
             }
@@ -341,6 +344,7 @@ namespace BeeStruction {
         public void addSensorShape(Vec2[] points) {
             PolygonDef temp = new PolygonDef();
             temp.Vertices = points;
+            temp.VertexCount = points.Length;
             temp.IsSensor = true;
             temp.Density = 1f;
             temp.Restitution = defaultRestitution;
@@ -405,8 +409,11 @@ namespace BeeStruction {
             temp.Density = 0.0f;
             temp.IsSensor = true;
             body.CreateShape(temp);
-            // The previous mass data is reapplied, so the sensor keeps its mass even with zero
-            // density.
+            // The previous mass, as setAssets last saved it, is reapplied, so the sensor keeps its
+            // mass even with zero density.
+            massData = new MassData();
+            massData.Mass = mass;
+            massData.I = I;
             body.SetMass(massData);
             attachedToEnt = true;
             setAssets();

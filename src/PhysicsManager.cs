@@ -9,8 +9,8 @@ using Microsoft.Xna.Framework;
 
 namespace BeeStruction {
     /// <summary>
-    /// Receives contact callbacks from the world it creates, so contacts holds only the points
-    /// reported during the most recent step.
+    /// Receives contact callbacks from the world it creates, so contacts holds the points that
+    /// began or went on touching during the most recent step.
     /// </summary>
     public class PhysicsManager : ContactListener{
         
@@ -106,6 +106,10 @@ namespace BeeStruction {
             base.Add(point);
             contacts.Add(point);
         }
+        public override void Persist(ContactPoint point) {
+            base.Persist(point);
+            contacts.Add(point);
+        }
         public override void Remove(ContactPoint point) {
             base.Remove(point);
             contacts.Remove(point);
@@ -127,7 +131,7 @@ namespace BeeStruction {
             int positionIterations = velocityIterations / 2;
 
             // Contacts are cleared before stepping so the listener refills them with this step's
-            // points only.
+            // new and persisting points.
             contacts.Clear();
             world.Step(delta, velocityIterations, positionIterations);
         }

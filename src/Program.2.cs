@@ -304,12 +304,14 @@ namespace BeeStruction
 
                             Map map = fileSystem.loadMap(mapToLoad);
                             map.Load();
-                            // Without a hive this returns early. That skips the rest of Update,
-                            // including the pending ent additions and removals and base.Update.
+                            currentMap = map;
+                            mapHasLoaded = true;
+                            // Without a hive this returns early. That skips the rest of this
+                            // Update, including the pending ent additions and removals and
+                            // base.Update, which the next frame runs.
                             if (debugBeeHive == null) return;
                             Ent theHiveParent = debugBeeHive.parent;
 
-                            currentMap = map;
 
                             debugBeeHiveWaypoint = new Waypoint(theHiveParent, 0, int.MaxValue);
                             debugBeeHiveWaypoint.parent.addSystem(debugBeeHiveWaypoint);
@@ -317,7 +319,6 @@ namespace BeeStruction
                             cameraController.pos = new Vector2(0, 0);
                             cameraController.currentZoom = 1;
                             cameraController.minZoom = 1;
-                            mapHasLoaded = true;
                         }
                         // Fade strength is |timer - 1000| / 1000. It goes from 1 at 2000 ms down
                         // to 0 at 1000 ms, then back to 1 at 0. For example, at 1500 ms it is 0.5.

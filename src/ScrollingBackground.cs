@@ -105,10 +105,9 @@ namespace BeeStruction
                     Game.spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend,
                         null, null, null, null, cameras.ElementAt(layers.IndexOf(layer)).ViewTransformationMatrix());
 
-                    // Columns start at modX scaled by four times the layer scale and stop once
-                    // they pass modX plus 6000 divided by this layer's zoom, so a lower zoom draws
-                    // more tiles.
-                    for (float i = modX * layer.scale * 4; i < (modX + 6000 / cameras.ElementAt(layers.IndexOf(layer)).Zoom.X) * layer.scale; i += layer.texture.Width * layer.scale)
+                    // Columns start at modX scaled by the layer scale and stop once they pass modX
+                    // plus 6000 divided by this layer's zoom, so a lower zoom draws more tiles.
+                    for (float i = modX * layer.scale; i < (modX + 6000 / cameras.ElementAt(layers.IndexOf(layer)).Zoom.X) * layer.scale; i += layer.texture.Width * layer.scale)
                     {
                         // Rows run from -650 times the layer scale up to a fixed 200 in world
                         // space, so the vertical band does not follow the camera.

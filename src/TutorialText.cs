@@ -28,6 +28,8 @@ namespace BeeStruction
 		public TutorialText()
 		{
 			index = 0;
+			// Voiceovers are optional; data without them keeps this empty list.
+			voiceovers = new List<String>();
 		}
 
 		bool initialized = false;
@@ -88,9 +90,8 @@ namespace BeeStruction
 		public void next()
 		{
 			index++;
-			// With voiceovers present, moving past the last voice throws because next() has no
-			// upper bound check.
-			if (voiceovers.Count > 0)
+			// Past the last voice nothing more is played.
+			if (index < voiceovers.Count)
 				Game.soundManager.playVoice(voices.ElementAt(index));
 		}
 

@@ -124,7 +124,7 @@ namespace BeeStruction {
             speakCounter -= delta.ElapsedGameTime.Milliseconds + voice.Next(5);
 
             // A new sound is picked every frame, not only when it plays; if the parent has both
-            // systems, the attack choice wins.
+            // systems, attacking wins, then fleeing.
             if (parent.hasSys(Info.FLEE)) {
                 Flee flee = (Flee)parent.getSystem(Info.FLEE);
                 if (flee.fleeing == true)
@@ -136,7 +136,7 @@ namespace BeeStruction {
                 Attack attack = (Attack)parent.getSystem(Info.ATTACK);
                 if (attack.attacking == true)
                     attackVoice();
-                else
+                else if (!parent.hasSys(Info.FLEE) || !((Flee)parent.getSystem(Info.FLEE)).fleeing)
                     idleVoice();
             }
 

@@ -221,13 +221,18 @@ namespace BeeStruction
 		{
 			while (waypoints.Count > 0 && unallocated.Count > 0)
 			{
-				Ent bee = unallocated.ElementAt(0);
-				unallocated.RemoveAt(0);
 				int index = Info.generator.Next(waypoints.Count);
 				Waypoint w = waypoints.ElementAt(index);
+				// Waypoints with no bees left to take are dropped, before or after taking one, so
+				// the loop ends when either list runs out.
+				if (w.getBeesNeeded() < 1)
+				{
+					waypoints.RemoveAt(index);
+					continue;
+				}
+				Ent bee = unallocated.ElementAt(0);
+				unallocated.RemoveAt(0);
 				w.addBee(bee);
-				// Waypoints with no bees left to take are dropped, so the loop ends when either
-				// list runs out.
 				if (w.getBeesNeeded() < 1)
 					waypoints.RemoveAt(index);
 			}
@@ -303,8 +308,7 @@ namespace BeeStruction
 			else
 			{
 				parent.removeSystemLater(this);
-				// A dead target that releases pieces passes its request on to those pieces, with
-				// no return to the hive.
+				// A dead target that releases pieces passes its request on to those pieces.
 				if (parent.hasSys(Info.HEALTH) && ((Health)parent.getSystem(Info.HEALTH)).isDead() && parent.hasSys(Info.ENTRELEASER))
 				{
 					EntReleaser rel = (EntReleaser)parent.getSystem(Info.ENTRELEASER);
@@ -326,6 +330,9 @@ namespace BeeStruction
 					}
 					distributeBeeRequest();
 					allocateBees();
+					// Bees the pieces did not take go back to the hive.
+					foreach (Ent ent in unallocated)
+						Game.debugBeeHiveWaypoint.acceptBee(ent);
 				}
 				else
 				{

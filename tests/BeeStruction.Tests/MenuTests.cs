@@ -90,7 +90,10 @@ namespace BeeStruction.Tests
                 Assert.False(Game.scrollingBackground.enabled);
 
                 GameFixture.Handler(Game.input, "defaults_MousePress");
-                Assert.Equal(1f, GameFixture.Get<Configuration>(Game.input, "toSave").SFXVolume);
+                Assert.Equal("1", GameFixture.Get<SpinBox>(Game.input, "SFXVolume").Text);
+                GameFixture.Handler(Game.input, "applyChanges_MousePress");
+                Assert.Equal(1f, Info.SFXVOLUME);
+                Assert.True(Game.scrollingBackground.enabled);
             }
             finally
             {

@@ -96,6 +96,21 @@ namespace BeeStruction.Tests
         }
 
         [Fact]
+        public void PeriodicReleaserReleasesNewEntsEachTime()
+        {
+            EntReleaser releaser = (EntReleaser)GameFixture.Find("cow").getSystem(Info.ENTRELEASER);
+            releaser.isTiedToTimer = releaser.isPeriodic = true;
+            GameFixture.Set(releaser, "originalSeconds", 1.0);
+            Ent first = releaser.aggregates[0].ent;
+            releaser.update(GameFixture.Time(0, 1000));
+            Ent second = releaser.aggregates[0].ent;
+            Assert.Contains(first, Game.entsForAddition);
+            Assert.NotSame(first.getBody(), second.getBody());
+            releaser.update(GameFixture.Time(0, 1000));
+            Assert.Contains(second, Game.entsForAddition);
+        }
+
+        [Fact]
         public void CarryableTargetIsHauledHomeAndJoinsTheHive()
         {
             waitForBees(20);
@@ -214,6 +229,17 @@ namespace BeeStruction.Tests
             hurt.underAttack();
             Assert.True(hurt.fleeing);
             Assert.Equal(Info.ANIMATION_FLEE, ((AnimationSystem)cow.getSystem(Info.ANIMATION_SYSTEM)).getAnimation());
+        }
+
+        [Fact]
+        public void IdleAiWandersAgainWhenItsTimeIsUp()
+        {
+            waitForBees(1);
+            Ai ai = (Ai)Game.debugBeeHive.bees.Values.First().getSystem(Info.AISYSTEM);
+            ai.setAction(Info.AI_NONE);
+            GameFixture.Set(ai, "idleTimer", 0);
+            ai.update(GameFixture.Time(0, 16));
+            Assert.Equal(Info.AI_WANDER, ai.getAction());
         }
 
         [Fact]

@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
 using BeeStruction;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Xunit;
 
 namespace BeeStruction.Tests
@@ -98,6 +101,15 @@ namespace BeeStruction.Tests
             Assert.Single(Game.currentMap.textEvents);
             game.Until(() => Game.currentMap.textEvents.Count == 0);
             Assert.Equal(2, Game.tutorialText.index);
+            // Past the last voiced text, and text and maps with no voices or events at all.
+            Game.tutorialText.next();
+            Game.tutorialText.next();
+            game.Frames(1);
+            TutorialText silent = (TutorialText)new XmlSerializer(typeof(TutorialText)).Deserialize(new StringReader(
+                "<TutorialText><text><string>a</string></text><locations><Vector2><X>1</X><Y>1</Y></Vector2></locations></TutorialText>"));
+            silent.init();
+            silent.next();
+            new Map().Update(frame);
         }
 
         [Fact]
@@ -114,6 +126,48 @@ namespace BeeStruction.Tests
             Assert.Equal(0.5f, music.fades[1]);
             music.setSong(5);
             Assert.Equal(1, music.songPlaying);
+            music.setSong(0);
+            Assert.Equal(0, music.songPlaying);
+        }
+
+        [Fact]
+        public void SoundsPlayLoopAndStopOnTheirOwnInstances()
+        {
+            SoundManager sounds = new SoundManager();
+            SoundEffect bees = Game.contentManager.Load<SoundEffect>("Sound/Bees");
+            SoundEffect splat = Game.contentManager.Load<SoundEffect>("Sound/splat");
+            Assert.Equal(SoundState.Playing, sounds.playAt(splat, Vector2.Zero, 0, 1).State);
+            Assert.Equal(1, sounds.playAtRandom(splat, new Vector2(100000, 0), 0.1f).Pan);
+            sounds.loopAt(null, 0, 1, 0);
+            sounds.loop(bees);
+            Assert.True(sounds.instancesLooping[0].IsLooped);
+            Assert.Equal(0, sounds.instancesLooping[0].Pitch);
+            sounds.stop(bees);
+            Assert.Equal(0, sounds.instancesLooping[0].Volume);
+        }
+
+        [Fact]
+        public void BodiesAndMaterialsKeepTheirContactsMassFilterAndEmitter()
+        {
+            PhysBody crate = GameFixture.Find("crate").getBody();
+            game.Frames(30);
+            Assert.NotEmpty(Game.physics.collisionsOf(crate));
+
+            Material wood = new Material { density = 2, friction = 0.5f, soundAsset = "Sound/splat", emitterAsset = "bloodspurt" };
+            wood.loadAssets();
+            Assert.NotSame(Game.contentManager.Load<ProjectMercury.Emitters.Emitter>("bloodspurt"), wood.bulletHitEmitter);
+            wood.triggerHit(0, -50);
+            PhysBody heavy = new PhysBody(null, new Vector2(0, -50), 1, wood);
+            float mass = heavy.getBody().GetMass();
+            heavy.makeSensor(new Vector2(0, -50), 1);
+            Assert.Equal(mass, heavy.getBody().GetMass());
+
+            PhysBody sensor = new PhysBody(null, new Vector2(0, -60), 1, 1, true, false, Info.SENSOR_TEAM, Info.getMaskBits(Info.SENSOR_TEAM));
+            StringWriter saved = new StringWriter();
+            new XmlSerializer(typeof(PhysBody)).Serialize(saved, sensor);
+            PhysBody loaded = (PhysBody)new XmlSerializer(typeof(PhysBody)).Deserialize(new StringReader(saved.ToString()));
+            loaded.loadAssets();
+            Assert.Equal(Info.SENSOR_TEAM, loaded.shape.Filter.CategoryBits);
         }
 
         [Fact]

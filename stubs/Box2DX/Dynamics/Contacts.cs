@@ -8,12 +8,13 @@ using Box2DX.Common;
 namespace Box2DX.Dynamics
 {
     /// <summary>
-    /// Told when two shapes begin to touch (Add, once per contact point) and when they part
-    /// (Remove, with the same point objects).
+    /// Told when two shapes begin to touch (Add, once per contact point), in each later step they
+    /// still touch (Persist) and when they part (Remove), always with the same point objects.
     /// </summary>
     public class ContactListener
     {
         public virtual void Add(ContactPoint point) { }
+        public virtual void Persist(ContactPoint point) { }
         public virtual void Remove(ContactPoint point) { }
     }
 

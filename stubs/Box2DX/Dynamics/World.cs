@@ -150,8 +150,8 @@ namespace Box2DX.Dynamics
 
         /// <summary>
         /// Sweeps the shapes' bounding boxes along x to find overlapping pairs, tests them, reports
-        /// new and ended contacts, and gathers this step's solid contacts into touching. Pairs in
-        /// which neither body is awake are not tested and keep their last state.
+        /// new, continuing and ended contacts, and gathers this step's solid contacts into
+        /// touching. Pairs in which neither body is awake are not tested and keep their last state.
         /// </summary>
         private void FindContacts()
         {
@@ -201,6 +201,11 @@ namespace Box2DX.Dynamics
             if (contacts.TryGetValue(key, out c))
             {
                 c.Manifold = m;
+                if (listener != null)
+                {
+                    foreach (ContactPoint p in c.Points)
+                        listener.Persist(p);
+                }
             }
             else
             {
