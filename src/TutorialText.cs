@@ -28,8 +28,6 @@ namespace BeeStruction
 		public TutorialText()
 		{
 			index = 0;
-			// Voiceovers are optional; data without them keeps this empty list.
-			voiceovers = new List<String>();
 		}
 
 		bool initialized = false;

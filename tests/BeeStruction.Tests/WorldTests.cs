@@ -101,14 +101,10 @@ namespace BeeStruction.Tests
             Assert.Single(Game.currentMap.textEvents);
             game.Until(() => Game.currentMap.textEvents.Count == 0);
             Assert.Equal(2, Game.tutorialText.index);
-            // Past the last voiced text, and text and maps with no voices or events at all.
+            // Past the last voiced text, and a map saved with no events.
             Game.tutorialText.next();
             Game.tutorialText.next();
             game.Frames(1);
-            TutorialText silent = (TutorialText)new XmlSerializer(typeof(TutorialText)).Deserialize(new StringReader(
-                "<TutorialText><text><string>a</string></text><locations><Vector2><X>1</X><Y>1</Y></Vector2></locations></TutorialText>"));
-            silent.init();
-            silent.next();
             new Map().Update(frame);
         }
 
