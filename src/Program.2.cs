@@ -312,7 +312,6 @@ namespace BeeStruction
                             if (debugBeeHive == null) return;
                             Ent theHiveParent = debugBeeHive.parent;
 
-
                             debugBeeHiveWaypoint = new Waypoint(theHiveParent, 0, int.MaxValue);
                             debugBeeHiveWaypoint.parent.addSystem(debugBeeHiveWaypoint);
                             Waypoint.clearWaypoints();
