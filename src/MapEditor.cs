@@ -265,7 +265,7 @@ namespace BeeStruction
 
             // Game input is off while any text box has focus, so typing a file name does not drive
             // the game.
-            if (entPlaceBox.Focused || saveBox.Focused || loadBox.Focused || worldSizeXbox.Focused || worldSizeYbox.Focused || viewSizeXbox.Focused || viewSizeYbox.Focused)
+            if (textBoxFocused())
             {
                 Game.input.disabled = true;
             }
@@ -286,7 +286,7 @@ namespace BeeStruction
         {
             // Ignores the toggle while typing, so a key that is part of a file name does not close
             // the editor.
-            if (entPlaceBox.Focused || saveBox.Focused || loadBox.Focused || worldSizeXbox.Focused || worldSizeYbox.Focused || viewSizeXbox.Focused || viewSizeYbox.Focused) return;
+            if (textBoxFocused()) return;
             Game.paused = !Game.paused;
             mainmenu.Visible = !mainmenu.Visible;
             this.active = !this.active;
@@ -303,6 +303,11 @@ namespace BeeStruction
                 Game.currentMap.setViewBoundary(oldBoundaryTopLeft, oldBoundaryBottomRight);
                 Game.cameraController.minZoom = oldminZoom;
             }
+        }
+
+        bool textBoxFocused()
+        {
+            return entPlaceBox.Focused || saveBox.Focused || loadBox.Focused || worldSizeXbox.Focused || worldSizeYbox.Focused || viewSizeXbox.Focused || viewSizeYbox.Focused;
         }
 
         void widenView()
