@@ -512,7 +512,7 @@ namespace BeeStruction
         //flees backwards
         private void flee()
         {
-            Vector2 target;
+            Vector2 desiredVelocity;
 
             if (isSeekingEnt && targetEnt != null)
             {
@@ -533,10 +533,10 @@ namespace BeeStruction
             }
             // Without an Ent to flee, the last stored target point is used. Being exactly on it
             // normalizes zero into NaN.
-            target = Vector2.Normalize(Info.toVector2(parent.getBody().getBody().GetPosition()) - this.target) * maxspeed;
+            desiredVelocity = Vector2.Normalize(Info.toVector2(parent.getBody().getBody().GetPosition()) - this.target) * maxspeed;
 
             // Unlike goTo, this force is neither damped nor clamped to maxThrust.
-            Vector2 steeringForce = target - Info.toVector2(parent.getBody().getBody().GetLinearVelocity());
+            Vector2 steeringForce = desiredVelocity - Info.toVector2(parent.getBody().getBody().GetLinearVelocity());
             if (!flying)
                 steeringForce.Y = 0;
             parent.getBody().applyForce(steeringForce);

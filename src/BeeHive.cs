@@ -78,19 +78,19 @@ namespace BeeStruction
 
         private void setMaxBees()
         {
-            double numItems = 0;
+            double totalMass = 0;
 
             if (bodiesInhive != null)
             {
                 for (int i = 0; i < bodiesInhive.Count; i++)
                 {
-                    numItems += bodiesInhive.ElementAt(i).mass;
+                    totalMass += bodiesInhive.ElementAt(i).mass;
                 }
             }
 
             // Capacity grows with the total mass held. For example, bodies of mass 100 and 100
             // give (int)(200 * 0.3) + 50 = 110 bees.
-            maxBees = (int)(numItems * 0.3) + 50;
+            maxBees = (int)(totalMass * 0.3) + 50;
         }
 
         private void setSpawnRate()
@@ -150,11 +150,11 @@ namespace BeeStruction
             // where that part is 0 or 500.
             if (delta.TotalGameTime.Milliseconds % 500 == 0)
             {
-                foreach(int beeName in beeCollisions.Keys)
+                foreach(int beeID in beeCollisions.Keys)
                 {
-                    if (bees.ContainsKey(beeName))
+                    if (bees.ContainsKey(beeID))
                     {
-                        beeCollisions[beeName].Position = bees[beeName].getBody().lastPosition;
+                        beeCollisions[beeID].Position = bees[beeID].getBody().lastPosition;
                     }
                     else
                     {
@@ -162,9 +162,9 @@ namespace BeeStruction
                         // and its tree item follows that body.
                         foreach (PhysBody item in bodiesInhive)
                         {
-                            if (item.parent.getID() == beeName)
+                            if (item.parent.getID() == beeID)
                             {
-                                beeCollisions[beeName].Position = item.lastPosition;
+                                beeCollisions[beeID].Position = item.lastPosition;
                             }
                         }
                     }

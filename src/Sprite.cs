@@ -143,7 +143,7 @@ namespace BeeStruction
         {
 
 
-            Vector2 posRelCamera = Info.WorldToScreen(pos);
+            Vector2 screenPos = Info.WorldToScreen(pos);
 
             SpriteEffects flipStatus = SpriteEffects.None;
 
@@ -159,7 +159,7 @@ namespace BeeStruction
 
             // Drawn around the texture centre, in screen space converted from the world position.
             if(texture != null && !drawInRectangle)
-                Game.spriteBatch.Draw(texture, posRelCamera, null, this.tint, this.rot,
+                Game.spriteBatch.Draw(texture, screenPos, null, this.tint, this.rot,
                     new Vector2(texture.Width / 2, texture.Height / 2), this.scale, flipStatus, layer);
           
 
@@ -169,11 +169,11 @@ namespace BeeStruction
                 // division: width 65 gives 32, so with scaleX 2 the left edge is 64 left of centre
                 // and the width is 130. Flipping passes negative width and height.
                 if(flipStatus == SpriteEffects.None)
-                    Game.spriteBatch.Draw(texture, new Rectangle((int)(posRelCamera.X - (texture.Width / 2)*scaleX),
-                        (int)(posRelCamera.Y - (texture.Height / 2) * scaleY), (int)(texture.Width * scaleX), (int)(texture.Height * scaleY)), tint);
+                    Game.spriteBatch.Draw(texture, new Rectangle((int)(screenPos.X - (texture.Width / 2)*scaleX),
+                        (int)(screenPos.Y - (texture.Height / 2) * scaleY), (int)(texture.Width * scaleX), (int)(texture.Height * scaleY)), tint);
                 else
-                    Game.spriteBatch.Draw(texture, new Rectangle((int)(posRelCamera.X - (texture.Width / 2) * scaleX),
-                        (int)(posRelCamera.Y - (texture.Height / 2) * scaleY), (int)(-texture.Width * scaleX), (int)(-texture.Height * scaleY)), tint);
+                    Game.spriteBatch.Draw(texture, new Rectangle((int)(screenPos.X - (texture.Width / 2) * scaleX),
+                        (int)(screenPos.Y - (texture.Height / 2) * scaleY), (int)(-texture.Width * scaleX), (int)(-texture.Height * scaleY)), tint);
 
             }
 

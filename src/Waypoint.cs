@@ -107,16 +107,16 @@ namespace BeeStruction
 
 		static public List<Waypoint> getWayPointsInRadius(Vector2 center, float radius, float scale)
 		{
-			List<Waypoint> bodies = new List<Waypoint>();
+			List<Waypoint> inRadius = new List<Waypoint>();
 			foreach (Waypoint waypoint in allWaypoints)
 			{
 				PhysBody b = waypoint.getParent().getBody();
 				// Range is measured to the edge of the body: the centre distance may exceed radius
 				// by the shape's sweep radius times scale.
 				if (b != null && b.getBody() != null && b.getBody().GetShapeList() != null && Vector2.Distance(b.lastPosition, center) <= radius + b.getBody().GetShapeList().GetSweepRadius() * scale)
-					bodies.Add(waypoint);
+					inRadius.Add(waypoint);
 			}
-			return bodies;
+			return inRadius;
 		}
 
 		static public void clearWaypoints()
@@ -170,22 +170,22 @@ namespace BeeStruction
 		{
 			if (level == 0 || beesRequested <= 0)
 				return;
-			Vector2 worldPosition = Info.WorldToScreen(parent.getBody().lastPosition);
+			Vector2 screenPosition = Info.WorldToScreen(parent.getBody().lastPosition);
 
-			string bees = this.bees.Count + "";
+			string count = bees.Count + "";
 			// Scales the texture so its width matches the body's diameter on screen.
-			float scale = (float)(parent.getBody().getBody().GetShapeList().GetSweepRadius() * Info.SCREENCONSTANT * 2.0f) / WAYPOINT_TEX.Width;
+			float scale = parent.getBody().getBody().GetShapeList().GetSweepRadius() * Info.SCREENCONSTANT * 2.0f / WAYPOINT_TEX.Width;
 			Color t = tint;
 			if (alpha < 1)
 				t = new Color(tint.R, tint.G, tint.B, (byte)((tint.A - TEX_MIN_ALPHA) * alpha + TEX_MIN_ALPHA));
 
-			Game.spriteBatch.Draw(WAYPOINT_TEX, worldPosition, null, t, 0f, TEX_ORIGIN, scale,SpriteEffects.None, 0.05f);
+			Game.spriteBatch.Draw(WAYPOINT_TEX, screenPosition, null, t, 0f, TEX_ORIGIN, scale,SpriteEffects.None, 0.05f);
 			if (alpha > 0)
 			{
 				Color color = new Color(0, 0, 0, alpha);
 				string requested = "/" + beesRequested;
-				Game.spriteBatch.DrawString(Game.kootL, bees, worldPosition + new Vector2(-bees.Length * 78 * scale, -290 * scale), color, 0f, new Vector2(0, 0), scale, SpriteEffects.None, .2f);
-				Game.spriteBatch.DrawString(Game.kootL, requested, worldPosition + new Vector2(-requested.Length * 78 * scale, -70 * scale), color, 0f, new Vector2(0, 0), scale, SpriteEffects.None, .2f);
+				Game.spriteBatch.DrawString(Game.kootL, count, screenPosition + new Vector2(-count.Length * 78 * scale, -290 * scale), color, 0f, new Vector2(0, 0), scale, SpriteEffects.None, .2f);
+				Game.spriteBatch.DrawString(Game.kootL, requested, screenPosition + new Vector2(-requested.Length * 78 * scale, -70 * scale), color, 0f, new Vector2(0, 0), scale, SpriteEffects.None, .2f);
 			}
 		}
 
