@@ -252,7 +252,7 @@ namespace BeeStruction
                 if(debugBeeHive != null){//play cool bee sounds!
                     foreach (int key in debugBeeHive.bees.Keys)
                     {
-                        Ent iEnt = (Ent)debugBeeHive.bees[key];
+                        Ent beeEnt = debugBeeHive.bees[key];
                         i++;
                         // Only the first three bees get looping sounds, and each bee gets a
                         // different clip. Volume grows with hive size: 6500 bees gives 0.1.
@@ -262,13 +262,13 @@ namespace BeeStruction
                         }
                         if (i % 3 == 0)
                             soundManager.loopAt(Content.Load<SoundEffect>("Sound/Bees2"), 0, debugBeeHive.bees.Count() / 65000f,
-                                iEnt.getBody().lastPosition);
+                                beeEnt.getBody().lastPosition);
                         else if (i % 3 == 2)
                             soundManager.loopAt(Content.Load<SoundEffect>("Sound/Bees"), 0, debugBeeHive.bees.Count() / 65000f,
-                                iEnt.getBody().lastPosition);
+                                beeEnt.getBody().lastPosition);
                         else
                             soundManager.loopAt(Content.Load<SoundEffect>("Sound/Bees3"), 0, debugBeeHive.bees.Count() / 65000f,
-                                iEnt.getBody().lastPosition);
+                                beeEnt.getBody().lastPosition);
                     }
                 }
                 mapEditor.update();
@@ -310,9 +310,7 @@ namespace BeeStruction
                             // Update, including the pending ent additions and removals and
                             // base.Update, which the next frame runs.
                             if (debugBeeHive == null) return;
-                            Ent theHiveParent = debugBeeHive.parent;
-
-                            debugBeeHiveWaypoint = new Waypoint(theHiveParent, 0, int.MaxValue);
+                            debugBeeHiveWaypoint = new Waypoint(debugBeeHive.parent, 0, int.MaxValue);
                             debugBeeHiveWaypoint.parent.addSystem(debugBeeHiveWaypoint);
                             Waypoint.clearWaypoints();
                             cameraController.pos = new Vector2(0, 0);

@@ -415,7 +415,7 @@ namespace BeeStruction
                 // drag is a resize and nothing is drawn here.
                 if ((leftMousePressed ^ rightMousePressed) && !Game.mapEditor.active)
                 {
-                    Vector2 worldPos = Vector2.Transform(Info.WorldToScreen(oldWorldPos), Game.transform);
+                    Vector2 screenPos = Vector2.Transform(Info.WorldToScreen(oldWorldPos), Game.transform);
                     Color c;
                     if (leftMousePressed)
                         c = Info.WAYPOINT_COLOR;
@@ -424,11 +424,11 @@ namespace BeeStruction
                     // The scale turns the world radius into screen pixels at the current zoom, so
                     // the texture's width equals the circle's diameter.
                     float scale = Game.cameraController.currentZoom * radius * Info.SCREENCONSTANT * 2 / Waypoint.WAYPOINT_TEX.Width;
-                    Game.spriteBatch.Draw(Waypoint.WAYPOINT_TEX, worldPos, null, c, 0, Waypoint.TEX_ORIGIN, scale, SpriteEffects.None, .5f);
+                    Game.spriteBatch.Draw(Waypoint.WAYPOINT_TEX, screenPos, null, c, 0, Waypoint.TEX_ORIGIN, scale, SpriteEffects.None, .5f);
                     if (leftMousePressed)
                     {
                         String txt = "" + beeCounter;
-                        Game.spriteBatch.DrawString(Game.kootL, txt, worldPos + new Vector2(-txt.Length * 78 * scale, -180 * scale), Color.Black, 0f, new Vector2(), scale, SpriteEffects.None, 0.2f);
+                        Game.spriteBatch.DrawString(Game.kootL, txt, screenPos + new Vector2(-txt.Length * 78 * scale, -180 * scale), Color.Black, 0f, new Vector2(), scale, SpriteEffects.None, 0.2f);
                     }
                 }
                 else if (Game.mapEditor.entPlacerActive)
@@ -450,7 +450,7 @@ namespace BeeStruction
             Vector2 mousePos = new Vector2(ms.X, ms.Y);
             mousePos = Vector2.Transform(mousePos, Matrix.Invert(Game.transform));
             // World positions are multiplied by 30 to get pixels; the box is centred on the sprite.
-            Rectangle spriteBounds = new Rectangle((int)(s.pos.X * 30) - (int)(s.getTexture().Width / 2 * threshold), (int)(s.pos.Y * 30) - (int)(s.getTexture().Height / 2 * threshold), (int)(s.getTexture().Width * threshold), (int)(s.getTexture().Height * threshold));
+            Rectangle spriteBounds = new Rectangle((int)(s.pos.X * Info.SCREENCONSTANT) - (int)(s.getTexture().Width / 2 * threshold), (int)(s.pos.Y * Info.SCREENCONSTANT) - (int)(s.getTexture().Height / 2 * threshold), (int)(s.getTexture().Width * threshold), (int)(s.getTexture().Height * threshold));
 
             if (spriteBounds.Contains((int)mousePos.X, (int)mousePos.Y))
             {
@@ -477,22 +477,22 @@ namespace BeeStruction
                 // Speed grows as the cursor nears an edge and is capped at 5 per frame. For
                 // example, 50 px from the edge adds 2; 10 px or closer adds 5. Math.Max avoids
                 // dividing by zero at the edge.
-                Game.cameraController.velocity.X += (float)Math.Min(5, Math.Abs(100.0f / Math.Max((Info.SCREENX - pos.X), 1)));
+                Game.cameraController.velocity.X += Math.Min(5, Math.Abs(100.0f / Math.Max((Info.SCREENX - pos.X), 1)));
             }
 
             if (pos.X < 100)
             {
-                Game.cameraController.velocity.X -= (float)Math.Min(5, Math.Abs(100.0f / Math.Max((pos.X), 1)));
+                Game.cameraController.velocity.X -= Math.Min(5, Math.Abs(100.0f / Math.Max((pos.X), 1)));
             }
 
             if (Info.SCREENY - pos.Y < 100)
             {
-                Game.cameraController.velocity.Y += (float)Math.Min(5, Math.Abs(100.0f / Math.Max((Info.SCREENY - pos.Y), 1)));
+                Game.cameraController.velocity.Y += Math.Min(5, Math.Abs(100.0f / Math.Max((Info.SCREENY - pos.Y), 1)));
             }
 
             if (pos.Y < 100)
             {
-                Game.cameraController.velocity.Y -= (float)Math.Min(5, Math.Abs(100.0f / Math.Max((pos.Y), 1)));
+                Game.cameraController.velocity.Y -= Math.Min(5, Math.Abs(100.0f / Math.Max((pos.Y), 1)));
             }
         }
 
@@ -843,9 +843,9 @@ namespace BeeStruction
 
         public void removeEntsInRadius(Vector2 pos, float radius)
         {
-            foreach (int ent in Game.Ents.Keys)
+            foreach (int key in Game.Ents.Keys)
             {
-                Ent e = Game.Ents[ent];
+                Ent e = Game.Ents[key];
                 if (e.hasSys(Info.PHYSBODY) && Vector2.Distance(pos, e.getBody().lastPosition) < radius)
                 {
                     Game.removeEnt(e);
