@@ -85,9 +85,8 @@ namespace BeeStruction
             if (target != null) {
                 Vector2 screenPos = Info.WorldToScreen(Info.toVector2(target.getBody().getBody().GetPosition()));
                 // The aim point leads the target by its velocity times 300 screen units.
-                Vector2 targPos = new Vector2(screenPos.X + target.getBody().getBody().GetLinearVelocity().X * 30f * 10, screenPos.Y + target.getBody().getBody().GetLinearVelocity().Y * 30f * 10);
-                Vector2 currPos = new Vector2(pos.X, pos.Y);
-                targPos -= currPos;
+                Vector2 targPos = new Vector2(screenPos.X + target.getBody().getBody().GetLinearVelocity().X * Info.SCREENCONSTANT * 10, screenPos.Y + target.getBody().getBody().GetLinearVelocity().Y * Info.SCREENCONSTANT * 10);
+                targPos -= pos;
                 float dist = targPos.Length();
                 Vector2 move = Vector2.Normalize(targPos);
                 // Normalize yields NaN for a zero vector, so move is used only beyond the

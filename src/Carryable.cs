@@ -174,10 +174,8 @@ namespace BeeStruction
         {
             if (!(parent == null || parent.getBody().getBody() == null))
             {
-                float m = parent.getBody().getBody().GetShapeList().GetSweepRadius();
-                int d = (int)(m * 5.0f);
-
-                numBeesNeeded = d;
+                float radius = parent.getBody().getBody().GetShapeList().GetSweepRadius();
+                numBeesNeeded = (int)(radius * 5.0f);
             }
         }
     }

@@ -77,8 +77,7 @@ namespace BeeStruction
 
         public bool hasSys(int s)
         {
-            bool b = hasSystem[s];
-            return b;
+            return hasSystem[s];
         }
 
         public void setFileName(string n)
@@ -293,7 +292,7 @@ namespace BeeStruction
         }
 
         public Sprite getSprite(){ return (Sprite)getSystem(Info.SPRITE); }
-        public PhysBody getBody() { return (PhysBody)body; }
+        public PhysBody getBody() { return body; }
 
 
     }

@@ -128,7 +128,6 @@ namespace BeeStruction{
                     float angle = (float)(Info.generator.NextDouble() * 2 * System.Math.PI);
                     float relativeX = dist * (float)System.Math.Cos(angle);
                     float relativeY = dist * (float)System.Math.Sin(angle);
-                    Vector2 realPos = Info.ScreenToWorld(flameLocation);
                     // The offset is tested against the shape in body-local space with an identity
                     // transform, and flames are only triggered at offsets that lie inside the
                     // shape.

@@ -40,8 +40,7 @@ namespace BeeStruction
 
         public string SerializeEnt(EntDefinition thing)
         {
-            string m = null;
-            StringBuilder sb = new StringBuilder(m);
+            StringBuilder sb = new StringBuilder();
             StringWriter textWriter = new StringWriter(sb);
             XmlSerializer serializer = new XmlSerializer(typeof(EntDefinition));
             serializer.Serialize(textWriter, thing);
@@ -51,8 +50,7 @@ namespace BeeStruction
 
         public string SerializeMap(Map thing)
         {
-            string m = null;
-            StringBuilder sb = new StringBuilder(m);
+            StringBuilder sb = new StringBuilder();
             StringWriter textWriter = new StringWriter(sb);
             XmlSerializer serializer = new XmlSerializer(typeof(Map));
             serializer.Serialize(textWriter, thing);
@@ -85,7 +83,7 @@ namespace BeeStruction
         {
             // Drops the last four characters ("cow.xml" becomes "cow") to get the content asset
             // name; a name shorter than four characters throws.
-            string s = filepath.Substring(0, (int)filepath.Length - 4);
+            string s = filepath.Substring(0, filepath.Length - 4);
             Ent thing = Game.contentManager.Load<Ent>(s);
             // The loaded entity only serves as a template; it is turned into a definition and then
             // removed from the game, so the returned entity is a new one.
@@ -117,8 +115,7 @@ namespace BeeStruction
             EntDefinition returnValue = (EntDefinition)deserializer.Deserialize(textReader);
             Ent newEnt = returnValue.makeEnt(returnValue.spawnLocation);
             newEnt.initializedonStart = returnValue.physBody.addedToWorldOnInitialization;
-            // The body flag is copied from the entity because makeEnt does not carry it over in
-            // the code shown here.
+            // The body flag is copied from the entity because makeEnt does not carry it over.
             newEnt.getBody().addedToWorldOnInitialization = newEnt.initializedonStart;
             return newEnt;
         }
@@ -126,12 +123,11 @@ namespace BeeStruction
         {
             StringReader textReader = new StringReader(source);
             XmlSerializer deserializer = new XmlSerializer(typeof(Map));
-            Map returnValue = (Map)deserializer.Deserialize(textReader);
-            return returnValue;
+            return (Map)deserializer.Deserialize(textReader);
         }
         public Map loadMap(string filepath)
         {
-            string s = filepath.Substring(0, (int)filepath.Length - 4);
+            string s = filepath.Substring(0, filepath.Length - 4);
             Map thing = Game.contentManager.Load<Map>(s);
             // Round-trips the content-loaded map through XML so the caller gets its own copy
             // rather than the instance held by the content manager.

@@ -196,8 +196,7 @@ namespace BeeStruction
         {
 
             // Scales only, with no camera offset or zoom.
-            Vector2 _s = new Vector2(w.X * SCREENCONSTANT, w.Y * SCREENCONSTANT);
-            return _s;
+            return new Vector2(w.X * SCREENCONSTANT, w.Y * SCREENCONSTANT);
 
         }
 
@@ -249,8 +248,7 @@ namespace BeeStruction
         {
 
             // Inverse of WorldToScreen: pixel (90, 60) becomes (3, 2) meters.
-            Vector2 _w = new Vector2(s.X / SCREENCONSTANT, s.Y / SCREENCONSTANT);
-            return _w;
+            return new Vector2(s.X / SCREENCONSTANT, s.Y / SCREENCONSTANT);
 
         }
 
