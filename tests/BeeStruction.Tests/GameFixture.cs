@@ -19,6 +19,8 @@ namespace BeeStruction.Tests
         {
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             Program.game = new Game();
+            // One update of 1/60 s per frame even on a slow machine, so frame counts are game time.
+            Program.game.MaxElapsedTime = Program.game.TargetElapsedTime;
             Program.game.RunOneFrame();
         }
 
