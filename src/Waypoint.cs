@@ -223,8 +223,8 @@ namespace BeeStruction
 			{
 				int index = Info.generator.Next(waypoints.Count);
 				Waypoint w = waypoints.ElementAt(index);
-				// Waypoints with no bees left to take are dropped, before or after taking one, so
-				// the loop ends when either list runs out.
+				// Waypoints with no bees left to take are dropped when picked, so the loop ends when
+				// either list runs out.
 				if (w.getBeesNeeded() < 1)
 				{
 					waypoints.RemoveAt(index);
@@ -233,8 +233,6 @@ namespace BeeStruction
 				Ent bee = unallocated.ElementAt(0);
 				unallocated.RemoveAt(0);
 				w.addBee(bee);
-				if (w.getBeesNeeded() < 1)
-					waypoints.RemoveAt(index);
 			}
 		}
 
