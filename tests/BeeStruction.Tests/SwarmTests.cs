@@ -256,6 +256,17 @@ namespace BeeStruction.Tests
         }
 
         [Fact]
+        public void FarmerFleeingOutwardStaysOnTheGroundInsideTheLevelsEnds()
+        {
+            Ent farmer = GameFixture.Find("farmer");
+            farmer.getBody().init(new Vector2(-118, 3), Vector2.Zero);
+            ((Flee)farmer.getSystem(Info.FLEE)).underAttack();
+            game.Frames(300);
+            Assert.InRange(farmer.getBody().lastPosition.X, -120f, -110f);
+            Assert.InRange(farmer.getBody().lastPosition.Y, 3f, 4.5f);
+        }
+
+        [Fact]
         public void BurningBodyHeatsWhileItHasFuelHurtsAndThenCools()
         {
             Ent hay = GameFixture.Find("haystack");
